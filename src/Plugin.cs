@@ -111,9 +111,7 @@ namespace CreativeMode
             }
             if (ingame && Input.GetKeyDown(FlyKey.Value)) ToggleFlight(player);
             LaserWand.Tick(player, ingame);
-            // Chat.instance is dereferenced without a null check here, unlike in the ingame test
-            // above.
-            if (Input.GetKeyDown(MenuKey.Value) && !Chat.instance.HasFocus() && !Console.IsVisible()) CreativeMenu.Toggle();
+            if (Input.GetKeyDown(MenuKey.Value) && (Chat.instance == null || !Chat.instance.HasFocus()) && !Console.IsVisible()) CreativeMenu.Toggle();
             if (!CreativeMenu.Open && Input.GetKeyDown(PickKey.Value)) PickBlock.TryPick(player);
         }
 
