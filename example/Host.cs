@@ -85,7 +85,7 @@ public static class Host
         if (p.GetHoverObject()?.GetComponentInParent<Hoverable>() is Hoverable hv) o.WriteLine("hover " + hv.GetHoverText().Replace("\n", " | "));
         var rb = p.GetComponent<Rigidbody>();
         o.WriteLine("player at " + V(p.transform.position) + " velocity " + V(rb.linearVelocity) + " health " + p.m_health + " stamina " + p.m_stamina
-            + " right hand " + p.GetRightItem()?.m_dropPrefab.name + " selected piece " + p.GetSelectedPiece()?.m_name);
+            + " right hand " + p.GetRightItem()?.m_dropPrefab.name + " selected piece " + Localization.instance.Localize(p.GetSelectedPiece()?.m_name ?? ""));
         foreach (ItemDrop.ItemData i in p.GetInventory().GetAllItems())
             o.WriteLine("inventory " + i.m_gridPos + " " + i.m_dropPrefab.name + " x" + i.m_stack);
         foreach (GameObject go in Engine.Objects.Where(g => g.transform.parent == null && g.activeInHierarchy && g != p.gameObject

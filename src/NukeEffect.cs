@@ -190,6 +190,9 @@ internal class NukeEffect : MonoBehaviour
         go.AddComponent<NukeEffect>().Init(center);
     }
 
+    // An effect destroyed early, by leaving the world, ends its shake too.
+    private void OnDestroy() => Shake = 0f;
+
     /// <summary>
     /// Creates every puff up front, hidden, then positions them each frame from elapsed time alone.
     /// </summary>

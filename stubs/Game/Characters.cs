@@ -130,10 +130,12 @@ public class Character : MonoBehaviour, IDestructible
     [MethodImpl(MethodImplOptions.NoInlining)]
     public void CustomFixedUpdate(float dt)
     {
+        // Walking needs the ground under the feet.
         m_body.useGravity = true;
-        m_body.linearVelocity = new Vector3(m_moveDir.x * m_walkSpeed, m_body.linearVelocity.y, m_moveDir.z * m_walkSpeed);
         float y = m_body.position.y;
-        m_maxAirAltitude = y <= Physics.Ground(m_body.position) + 0.01f ? y : Mathf.Max(m_maxAirAltitude, y);
+        bool grounded = y <= Physics.Ground(m_body.position) + 0.01f;
+        if (grounded) m_body.linearVelocity = new Vector3(m_moveDir.x * m_walkSpeed, m_body.linearVelocity.y, m_moveDir.z * m_walkSpeed);
+        m_maxAirAltitude = grounded ? y : Mathf.Max(m_maxAirAltitude, y);
     }
 
     public void Damage(HitData hit) => RPC_Damage(0L, hit);
