@@ -36,7 +36,7 @@ namespace CreativeMode
 
         private static Toggle MakeToggle(Transform parent, string label, bool on, UnityEngine.Events.UnityAction<bool> changed)
         {
-            GameObject go = new GameObject(label, typeof(RectTransform), typeof(Image), typeof(Toggle));
+            GameObject go = new GameObject(label, typeof(RectTransform), typeof(Toggle));
             go.transform.SetParent(parent, false);
             GameObject textGo = new GameObject("Label", typeof(RectTransform), typeof(Text));
             textGo.transform.SetParent(go.transform, false);
@@ -45,7 +45,6 @@ namespace CreativeMode
             text.text = label;
             text.fontSize = 20;
             Toggle toggle = go.GetComponent<Toggle>();
-            toggle.targetGraphic = go.GetComponent<Image>();
             // Set before the listener so a rebuilt menu shows the choices still pending.
             toggle.isOn = on;
             toggle.onValueChanged.AddListener(changed);

@@ -26,7 +26,6 @@ namespace BepInEx
     public class PluginInfo
     {
         public string Location;
-        public BepInPlugin Metadata;
     }
 
     public abstract class BaseUnityPlugin : MonoBehaviour
@@ -39,7 +38,7 @@ namespace BepInEx
         {
             var meta = GetType().GetCustomAttribute<BepInPlugin>();
             Assembly asm = GetType().Assembly;
-            Info = new PluginInfo { Metadata = meta, Location = Path.Combine(Paths.PluginPath, asm.GetName().Name, Path.GetFileName(asm.Location)) };
+            Info = new PluginInfo { Location = Path.Combine(Paths.PluginPath, asm.GetName().Name, Path.GetFileName(asm.Location)) };
             Logger = new ManualLogSource(meta.Name);
             Config = new ConfigFile(Path.Combine(Paths.ConfigPath, meta.GUID + ".cfg"));
         }
@@ -72,6 +71,5 @@ namespace BepInEx.Logging
         public void LogInfo(object data) => Log("Info", data);
         public void LogWarning(object data) => Log("Warning", data);
         public void LogError(object data) => Log("Error", data);
-        public void LogMessage(object data) => Log("Message", data);
     }
 }

@@ -32,7 +32,6 @@ public class ZDO
     public bool IsValid() => m_valid;
     public bool IsOwner() => m_owner == ZDOMan.GetSessionID();
     public void SetOwner(long uid) => m_owner = uid;
-    public Vector3 GetPosition() => m_position;
     public void SetPosition(Vector3 pos) => m_position = pos;
     public string GetString(string name, string defaultValue = "") => m_strings.TryGetValue(name, out string v) ? v : defaultValue;
     public void Set(string name, string value) => m_strings[name] = value;
@@ -69,7 +68,6 @@ public class ZNetView : MonoBehaviour
 
     public bool IsValid() => m_zdo != null && m_zdo.IsValid();
     public ZDO GetZDO() => m_zdo;
-    public bool IsOwner() => IsValid() && m_zdo.IsOwner();
     public void ClaimOwnership() => m_zdo.SetOwner(ZDOMan.GetSessionID());
 }
 

@@ -11,11 +11,7 @@ public class Piece : MonoBehaviour
     public enum PieceCategory { Misc, Crafting, Building, Furniture }
 
     [Serializable]
-    public class Requirement
-    {
-        public ItemDrop m_resItem;
-        public int m_amount = 1;
-    }
+    public class Requirement { }
 
     public string m_name = "", m_description = "";
     public Sprite m_icon;

@@ -26,8 +26,6 @@ namespace UnityEngine
             };
         public static AudioClip Create(string name, int lengthSamples, int channels, int frequency, bool stream) =>
             Create(name, lengthSamples, channels, frequency, stream, null, null);
-
-        public void SetData(float[] data, int offsetSamples) => System.Array.Copy(data, 0, this.data, offsetSamples * channels, data.Length);
     }
 
     public class AudioSource : Behaviour
@@ -45,7 +43,6 @@ namespace UnityEngine
         public void Stop() => played = false;
 
         public bool isPlaying => played && clip != null && (loop || Time.time - start < clip.length);
-        public float time => isPlaying ? System.Math.Max(0f, Time.time - start) : 0f;
     }
 }
 

@@ -11,10 +11,6 @@ namespace UnityEngine
         public Vector2(float x, float y) { this.x = x; this.y = y; }
         public static Vector2 zero => new Vector2(0, 0);
         public static Vector2 one => new Vector2(1, 1);
-        public static Vector2 operator +(Vector2 a, Vector2 b) => new Vector2(a.x + b.x, a.y + b.y);
-        public static Vector2 operator -(Vector2 a, Vector2 b) => new Vector2(a.x - b.x, a.y - b.y);
-        public static Vector2 operator *(Vector2 a, float f) => new Vector2(a.x * f, a.y * f);
-        public static Vector2 operator /(Vector2 a, float f) => new Vector2(a.x / f, a.y / f);
     }
 
     public struct Vector2Int
@@ -28,16 +24,13 @@ namespace UnityEngine
     {
         public float x, y, z;
         public Vector3(float x, float y, float z) { this.x = x; this.y = y; this.z = z; }
-        public Vector3(float x, float y) : this(x, y, 0) { }
 
         public static Vector3 zero => new Vector3(0, 0, 0);
         public static Vector3 one => new Vector3(1, 1, 1);
         public static Vector3 up => new Vector3(0, 1, 0);
         public static Vector3 down => new Vector3(0, -1, 0);
         public static Vector3 forward => new Vector3(0, 0, 1);
-        public static Vector3 back => new Vector3(0, 0, -1);
         public static Vector3 right => new Vector3(1, 0, 0);
-        public static Vector3 left => new Vector3(-1, 0, 0);
 
         public float this[int i]
         {
@@ -116,19 +109,6 @@ namespace UnityEngine
             Vector3 t = 2f * Vector3.Cross(u, v);
             return v + q.w * t + Vector3.Cross(u, t);
         }
-
-        // Degrees in 0..360, the inverse of Euler.
-        public Vector3 eulerAngles
-        {
-            get
-            {
-                float sx = 2f * (w * x - y * z), m10 = 2f * (x * y + w * z), m11 = 1f - 2f * (x * x + z * z), cx = Mathf.Sqrt(m10 * m10 + m11 * m11);
-                bool locked = cx < 1e-4f;
-                float ey = locked ? Mathf.Atan2(2f * (w * y - x * z), 1f - 2f * (y * y + z * z)) : Mathf.Atan2(2f * (x * z + w * y), 1f - 2f * (x * x + y * y));
-                return new Vector3(Deg(Mathf.Atan2(sx, cx)), Deg(ey), locked ? 0f : Deg(Mathf.Atan2(m10, m11)));
-            }
-        }
-        private static float Deg(float rad) => Mathf.Repeat(rad * Mathf.Rad2Deg, 360f);
     }
 
     public struct Color
@@ -139,12 +119,6 @@ namespace UnityEngine
 
         public static Color black => new Color(0, 0, 0);
         public static Color white => new Color(1, 1, 1);
-        public static Color clear => new Color(0, 0, 0, 0);
-        public static Color red => new Color(1, 0, 0);
-        public static Color green => new Color(0, 1, 0);
-        public static Color blue => new Color(0, 0, 1);
-        public static Color yellow => new Color(1, 1, 0);
-        public static Color gray => new Color(0.5f, 0.5f, 0.5f);
 
         public static Color Lerp(Color a, Color b, float t) => a * (1f - Mathf.Clamp01(t)) + b * Mathf.Clamp01(t);
 
@@ -177,11 +151,9 @@ namespace UnityEngine
     public static class Mathf
     {
         public const float PI = M.PI, Deg2Rad = PI / 180f, Rad2Deg = 180f / PI;
-        public const float Epsilon = float.Epsilon, Infinity = float.PositiveInfinity;
 
         public static float Sin(float f) => M.Sin(f);
         public static float Cos(float f) => M.Cos(f);
-        public static float Tan(float f) => M.Tan(f);
         public static float Atan2(float y, float x) => M.Atan2(y, x);
         public static float Sqrt(float f) => M.Sqrt(f);
         public static float Abs(float f) => M.Abs(f);
@@ -194,20 +166,14 @@ namespace UnityEngine
         public static int Clamp(int v, int min, int max) => v < min ? min : v > max ? max : v;
         public static float Clamp01(float v) => Clamp(v, 0, 1);
         public static float Lerp(float a, float b, float t) => a + (b - a) * Clamp01(t);
-        public static float InverseLerp(float a, float b, float v) => a != b ? Clamp01((v - a) / (b - a)) : 0f;
         public static float Exp(float f) => M.Exp(f);
         public static float Pow(float f, float p) => M.Pow(f, p);
-        public static float Log(float f) => M.Log(f);
         public static float Repeat(float t, float length) => Clamp(t - Floor(t / length) * length, 0, length);
         public static float Sign(float f) => f >= 0f ? 1f : -1f;
         public static float Floor(float f) => M.Floor(f);
         public static int FloorToInt(float f) => (int)M.Floor(f);
-        public static float Round(float f) => M.Round(f);
         public static int RoundToInt(float f) => (int)M.Round(f);
         public static int CeilToInt(float f) => (int)M.Ceiling(f);
-        public static bool Approximately(float a, float b) => Abs(b - a) < Max(1e-6f * Max(Abs(a), Abs(b)), Epsilon * 8f);
-        public static float MoveTowards(float current, float target, float maxDelta) =>
-            Abs(target - current) <= maxDelta ? target : current + Sign(target - current) * maxDelta;
 
         // 2D gradient noise over a fixed permutation table; about 0..1 with 0.5 on the lattice points.
         private static readonly int[] perm = Permutation();
@@ -250,14 +216,12 @@ namespace UnityEngine
 
     public static class Random
     {
-        private static System.Random rng = new System.Random();
-        public static void InitState(int seed) => rng = new System.Random(seed);
+        private static readonly System.Random rng = new System.Random();
         public static float value => (float)rng.NextDouble();
         public static float Range(float min, float max) => min + (max - min) * value;
         public static int Range(int min, int max) => max > min ? rng.Next(min, max) : min;
         public static Vector3 onUnitSphere { get { float z = Range(-1f, 1f); Vector2 c = Circle(Mathf.Sqrt(1f - z * z)); return new Vector3(c.x, c.y, z); } }
         public static Vector3 insideUnitSphere => onUnitSphere * M.Cbrt(value);
-        public static Vector2 insideUnitCircle => Circle(Mathf.Sqrt(value));
         private static Vector2 Circle(float r) { float a = Range(0f, 2f * Mathf.PI); return new Vector2(r * Mathf.Cos(a), r * Mathf.Sin(a)); }
     }
 
@@ -275,6 +239,5 @@ namespace UnityEngine
         [SerializeField] private float t0, v0, t1, v1;
         public static AnimationCurve Linear(float timeStart, float valueStart, float timeEnd, float valueEnd) =>
             new AnimationCurve { t0 = timeStart, v0 = valueStart, t1 = timeEnd, v1 = valueEnd };
-        public float Evaluate(float t) => Mathf.Lerp(v0, v1, Mathf.InverseLerp(t0, t1, t));
     }
 }

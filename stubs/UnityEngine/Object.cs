@@ -141,8 +141,6 @@ namespace UnityEngine
 
         public Transform parent { get => parentT; set => SetParent(value, true); }
         public Transform root => parentT == null ? this : parentT.root;
-        public int childCount => children.Count;
-        public Transform GetChild(int i) => children[i];
 
         public Vector3 position
         {
@@ -220,8 +218,6 @@ namespace UnityEngine
         public static readonly HashSet<KeyCode> pressed = new HashSet<KeyCode>(), held = new HashSet<KeyCode>();
         public static bool GetKeyDown(KeyCode key) => pressed.Contains(key);
         public static bool GetKey(KeyCode key) => pressed.Contains(key) || held.Contains(key);
-        public static bool GetMouseButton(int button) => GetKey(KeyCode.Mouse0 + button);
-        public static bool GetMouseButtonDown(int button) => GetKeyDown(KeyCode.Mouse0 + button);
     }
 
     // Stand-in only: the engine's main loop, one Frame() a call.

@@ -18,7 +18,7 @@ namespace UnityEngine
 
     public class Collider : Component
     {
-        public bool enabled = true, isTrigger;
+        public bool enabled = true;
         public Vector3 center;
         internal virtual Vector3 Size => Vector3.one;
 

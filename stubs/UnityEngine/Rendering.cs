@@ -33,7 +33,6 @@ namespace UnityEngine
         public Material(Shader shader) => this.shader = shader;
         public bool HasProperty(string name) => colors.ContainsKey(name);
         public void SetColor(string name, Color value) => colors[name] = value;
-        public Color GetColor(string name) => colors.TryGetValue(name, out Color c) ? c : color;
     }
 
     public class Texture2D : Object
@@ -53,7 +52,6 @@ namespace UnityEngine
         public void SetPixel(int x, int y, Color c) => pixels[y * width + x] = c;
         public Color GetPixel(int x, int y) => pixels[y * width + x];
         public void SetPixels32(Color32[] colors) => pixels = colors.Select(c => (Color)c).ToArray();
-        public Color32[] GetPixels32() => pixels.Select(c => (Color32)c).ToArray();
         public void Apply() { }
     }
 
@@ -88,7 +86,6 @@ namespace UnityEngine
         public Material sharedMaterial;
         public ShadowCastingMode shadowCastingMode = ShadowCastingMode.On;
         public bool receiveShadows = true, enabled = true;
-        public Material material { get => sharedMaterial; set => sharedMaterial = value; }
     }
 
     public class MeshRenderer : Renderer { }
@@ -103,7 +100,6 @@ namespace UnityEngine
     public class Camera : Behaviour
     {
         public static Camera main;
-        public float fieldOfView = 60f;
         private void Awake() => main = this;
     }
 

@@ -12,8 +12,6 @@ namespace UnityEngine.Events
     {
         private readonly List<UnityAction> calls = new List<UnityAction>();
         public void AddListener(UnityAction call) => calls.Add(call);
-        public void RemoveListener(UnityAction call) => calls.Remove(call);
-        public void RemoveAllListeners() => calls.Clear();
         public void Invoke() { foreach (UnityAction call in calls.ToArray()) call(); }
     }
 
@@ -21,8 +19,6 @@ namespace UnityEngine.Events
     {
         private readonly List<UnityAction<T0>> calls = new List<UnityAction<T0>>();
         public void AddListener(UnityAction<T0> call) => calls.Add(call);
-        public void RemoveListener(UnityAction<T0> call) => calls.Remove(call);
-        public void RemoveAllListeners() => calls.Clear();
         public void Invoke(T0 arg0) { foreach (UnityAction<T0> call in calls.ToArray()) call(arg0); }
     }
 }
@@ -64,11 +60,7 @@ namespace UnityEngine.UI
         public TextAnchor alignment;
     }
 
-    public class Selectable : UIBehaviour
-    {
-        public bool interactable = true;
-        public Graphic targetGraphic;
-    }
+    public class Selectable : UIBehaviour { }
 
     public class Button : Selectable
     {
@@ -80,7 +72,6 @@ namespace UnityEngine.UI
     {
         public class ToggleEvent : UnityEvent<bool> { }
         public ToggleEvent onValueChanged = new ToggleEvent();
-        public Graphic graphic;
         [SerializeField] private bool on;
 
         public bool isOn
@@ -119,7 +110,7 @@ namespace UnityEngine.UI
     public class ScrollRect : UIBehaviour
     {
         public RectTransform content;
-        public bool horizontal = true, vertical = true;
+        public bool horizontal = true;
         public float scrollSensitivity = 1f;
     }
 
@@ -144,7 +135,6 @@ namespace UnityEngine.UI
     public class LayoutElement : UIBehaviour
     {
         public bool ignoreLayout;
-        public float preferredWidth, preferredHeight;
     }
 
     public class CanvasScaler : UIBehaviour
