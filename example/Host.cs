@@ -92,6 +92,7 @@ public static class Host
             && g.GetComponentsInChildren<Component>().Any(c => c is ZNetView || c is Renderer) && (g.transform.position - p.transform.position).magnitude < 60f))
             o.WriteLine("object " + go.name + " at " + V(go.transform.position));
         Transform cam = Camera.main.transform;
+        o.WriteLine("camera at " + V(cam.position));
         RaycastHit ground = Physics.RaycastAll(cam.position, cam.forward, 1000f).FirstOrDefault(h => h.collider is HeightmapCollider);
         if (ground.collider != null) o.WriteLine("ground where aimed " + V(ground.point));
         o.WriteLine("environment " + EnvMan.instance.GetCurrentEnvironment().m_name + ", time of day " + EnvMan.instance.GetDayFraction().ToString("F2", CultureInfo.InvariantCulture));
