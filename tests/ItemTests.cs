@@ -98,7 +98,7 @@ namespace CreativeMode.Tests
             Assert.NotNull(P);
             Run("wait 600");
             Rigidbody flung = Obj("Wood(Clone)").GetComponent<Rigidbody>();
-            Assert.True((flung.position - wood).magnitude > 20f);
+            Assert.True(new Vector3(flung.position.x - wood.x, 0f, flung.position.z - wood.z).magnitude > 20f);
             Assert.Equal(Vector3.zero, flung.linearVelocity);
             Assert.Equal(Ground(flung.position.x, flung.position.z), flung.position.y, 0.01f);
             Run("logout");
@@ -122,10 +122,17 @@ namespace CreativeMode.Tests
             Run("wait 10", "release Mouse0", "wait 1");
             Assert.False(Obj("CM_LaserBeam").activeSelf);
             foreach (string name in new[] { "Log", "Tree", "wood_wall", "Rock", "Ore", "Boulder" }) Assert.Null(Obj(name + "(Clone)"));
-            float after = Ground(dug.x, dug.z);
-            Assert.True(after < dug.y - 0.4f);
+            Assert.True(Ground(dug.x, dug.z) < dug.y - 0.4f);
+
+            // Held on the ground near by, the beam digs a hole, at most every 0.1 s.
+            Vector3 p = P.transform.position + Vector3.right;
+            float before = Ground(p.x, p.z);
+            Aim(p.x, before, p.z);
+            Run("hold Mouse0", "wait 24", "release Mouse0");
+            float after = Ground(p.x, p.z);
+            Assert.InRange(before - after, 1.6f, 3.5f);
             Run("wait 20");
-            Assert.Equal(after, Ground(dug.x, dug.z));
+            Assert.Equal(after, Ground(p.x, p.z));
         }
     }
 }

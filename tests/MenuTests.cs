@@ -32,13 +32,13 @@ namespace CreativeMode.Tests
             Assert.Equal(at, P.transform.position);
             Assert.Null(P.GetRightItem());
 
-            Run("click Wood", "click Hammer right");
+            Run("click Wood", "click Mead right");
             Assert.Equal(50, P.GetInventory().GetAllItems().Single(i => i.m_dropPrefab.name == "Wood").m_stack);
-            Assert.Equal(1, P.GetInventory().GetAllItems().Single(i => i.m_dropPrefab.name == "Hammer").m_stack);
+            Assert.Equal(1, P.GetInventory().GetAllItems().Single(i => i.m_dropPrefab.name == "Mead").m_stack);
             for (int i = 0; i < 29; i++) Run("click Coal");
             Assert.Equal(32, P.GetInventory().GetAllItems().Count);
             Assert.NotEqual("Inventory full", Messages.LastOrDefault());
-            Run("click Mead");
+            Run("click Helmet");
             Assert.Equal("Inventory full", Messages.Last());
             Run("Escape", "Alpha1");
             Assert.False(CreativeMenu.Open);
