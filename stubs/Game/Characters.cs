@@ -241,9 +241,10 @@ public class Player : Humanoid
             UseStamina(10f);
             m_body.linearVelocity += Vector3.up * 6f;
         }
-        if (Input.GetKeyDown(KeyCode.Mouse0) && m_rightItem != null && LookHits(3f).Any())
+        if (!Input.GetKeyDown(KeyCode.Mouse0) || m_rightItem == null) return;
+        // The first thing within reach takes the hit, if it is destructible.
+        foreach (RaycastHit h in LookHits(3f).Take(1))
         {
-            RaycastHit h = LookHits(3f).First();
             ItemDrop.ItemData.SharedData s = m_rightItem.m_shared;
             h.collider.GetComponentInParent<IDestructible>()?.Damage(
                 new HitData { m_damage = s.m_damages, m_toolTier = s.m_toolTier, m_attacker = GetZDOID(), m_point = h.point });

@@ -34,7 +34,7 @@ public static class StandIn
     private static MusicMan.NamedMusic Music(string name, params int[] seconds) => new MusicMan.NamedMusic
     {
         m_name = name,
-        m_clips = seconds.Select((s, i) => { AudioClip c = AudioClip.Create(name + i, s * 22050, 1, 22050, false); return c; }).ToArray()
+        m_clips = seconds.Select((s, i) => AudioClip.Create(name + i, s * 22050, 1, 22050, false)).ToArray()
     };
 
     private static T Make<T>(Action<T> setup) where T : Component

@@ -19,12 +19,13 @@ public class World
     // A file per world holding its UID.
     public static World GetCreateWorld(string name)
     {
-        if (!HaveWorld(name))
+        string path = PathOf(name);
+        if (!File.Exists(path))
         {
-            Directory.CreateDirectory(Path.GetDirectoryName(PathOf(name)));
-            File.WriteAllText(PathOf(name), new System.Random().NextInt64(1, long.MaxValue).ToString());
+            Directory.CreateDirectory(Path.GetDirectoryName(path));
+            File.WriteAllText(path, new System.Random().NextInt64(1, long.MaxValue).ToString());
         }
-        return new World { m_name = name, m_uid = long.Parse(File.ReadAllText(PathOf(name))) };
+        return new World { m_name = name, m_uid = long.Parse(File.ReadAllText(path)) };
     }
 }
 
