@@ -77,6 +77,8 @@ namespace CreativeMode
         private IEnumerator LoadAndPlay()
         {
             loading = true;
+            // The clips of an earlier load are destroyed, since the engine does not free them.
+            foreach (AudioClip old in tracks) Destroy(old);
             tracks.Clear();
             order.Clear();
 
@@ -114,6 +116,7 @@ namespace CreativeMode
                     // never queued.
                     if (clip == null || clip.length <= 0f)
                     {
+                        Destroy(clip);
                         failed++;
                         continue;
                     }

@@ -65,6 +65,8 @@ internal class NukeBomb : MonoBehaviour
         if (transform.position.y <= groundY + 1.5f)
         {
             Nuke.Detonate(new Vector3(transform.position.x, groundY, transform.position.z));
+            // The parts' own materials go too, since the engine does not free them.
+            foreach (Renderer r in GetComponentsInChildren<Renderer>()) Destroy(r.sharedMaterial);
             Destroy(gameObject);
         }
     }

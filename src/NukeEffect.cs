@@ -190,8 +190,13 @@ internal class NukeEffect : MonoBehaviour
         go.AddComponent<NukeEffect>().Init(center);
     }
 
-    // An effect destroyed early, by leaving the world, ends its shake too.
-    private void OnDestroy() => Shake = 0f;
+    // An effect destroyed early, by leaving the world, ends its shake too. Each puff's own
+    // material goes with the effect, since the engine does not free it.
+    private void OnDestroy()
+    {
+        Shake = 0f;
+        foreach (Puff p in puffs) Destroy(p.mat);
+    }
 
     /// <summary>
     /// Creates every puff up front, hidden, then positions them each frame from elapsed time alone.

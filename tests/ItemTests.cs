@@ -88,10 +88,13 @@ namespace CreativeMode.Tests
             Aim(0f, center, 30f);
             Run("Alpha1", "wait 200");
             Assert.NotNull(Obj("CM_NukeBomb"));
+            var materials = Obj("CM_NukeBomb").GetComponentsInChildren<Renderer>().Select(r => r.sharedMaterial).ToList();
             Assert.Equal(9, P.GetInventory().GetItemAt(0, 0).m_stack);
             Run("wait 150");
             Assert.Null(Obj("CM_NukeBomb"));
+            Assert.DoesNotContain(materials, m => m != null);
             Assert.NotNull(Obj("CM_NukeEffect"));
+            materials = Obj("CM_NukeEffect").GetComponentsInChildren<Renderer>(true).Select(r => r.sharedMaterial).ToList();
             Assert.Equal(center - 30f, Ground(0f, 30f), 1f);
             Assert.Equal(beyond, Ground(0f, 30f + 160f));
             foreach (string name in new[] { "Log", "Tree", "wood_wall", "Rock", "Ore", "Boulder", "Boar" }) Assert.Null(Obj(name + "(Clone)"));
@@ -103,6 +106,7 @@ namespace CreativeMode.Tests
             Assert.Equal(Ground(flung.position.x, flung.position.z), flung.position.y, 0.01f);
             Run("logout");
             Assert.Equal(0f, NukeEffect.Shake);
+            Assert.DoesNotContain(materials, m => m != null);
         }
 
         [Fact]

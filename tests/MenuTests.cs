@@ -114,6 +114,9 @@ namespace CreativeMode.Tests
             Assert.False(CreativeMusic.On);
             Assert.False(world.mute);
             Assert.DoesNotContain(Engine.FindAll<AudioSource>(), a => a.isPlaying && (a.clip.name == "one" || a.clip.name == "two"));
+            AudioClip loaded = Engine.FindAll<AudioSource>().Single(a => a.clip?.name == "one" || a.clip?.name == "two").clip;
+            Run("click Tab_", "wait 4", "click Tab_", "wait 1");
+            Assert.True(loaded == null);
             Run("click Tab_All", "Escape");
         }
 
