@@ -293,7 +293,7 @@ namespace CreativeMode
                 entry.DisplayName = Localization.instance.Localize(shared.m_name);
                 // The egg and disc prefixes must be tested before the plain "CM_" prefix, or those
                 // items would land in "Special".
-                entry.Category = go.name.StartsWith("CM_Egg_") ? "Eggs" : go.name.StartsWith("CM_Disc_") ? "Discs" : go.name.StartsWith("CM_") ? "Special" : CategoryOf(shared);
+                entry.Category = go.name.StartsWith(Registry.EggPrefix) ? "Eggs" : go.name.StartsWith(Registry.DiscPrefix) ? "Discs" : go.name.StartsWith("CM_") ? "Special" : CategoryOf(shared);
 
                 GameObject button = MakeImage(go.name, parent, new Color(0.22f, 0.19f, 0.16f, 1f));
                 GameObject iconGo = MakeImage("Icon", button.transform, Color.white);

@@ -20,9 +20,9 @@ namespace CreativeMode
                 return true; // only intercept the local player's own custom items
             }
             string prefab = item.m_dropPrefab.name;
-            bool egg = prefab.StartsWith("CM_Egg_");
-            bool nuke = prefab == "CM_Nuke";
-            bool jukebox = prefab == "CM_JukeboxItem";
+            bool egg = prefab.StartsWith(Registry.EggPrefix);
+            bool nuke = prefab == Registry.NukeName;
+            bool jukebox = prefab == Registry.JukeboxItemName;
             if (!egg && !nuke && !jukebox)
             {
                 return true;
@@ -40,7 +40,7 @@ namespace CreativeMode
             if (egg)
             {
                 // The rest of the name is the creature prefab, so "CM_Egg_X" spawns "X".
-                SpawnEgg(player, prefab.Substring("CM_Egg_".Length));
+                SpawnEgg(player, prefab.Substring(Registry.EggPrefix.Length));
             }
             else if (jukebox)
             {
@@ -62,7 +62,7 @@ namespace CreativeMode
         // Places the jukebox at the point the player is looking at, turned to face the player.
         private static bool PlaceJukebox(Player player)
         {
-            GameObject prefab = ZNetScene.instance.GetPrefab("CM_Jukebox");
+            GameObject prefab = ZNetScene.instance.GetPrefab(Registry.JukeboxName);
             if (prefab == null)
             {
                 player.Message(MessageHud.MessageType.Center, "Jukebox prefab missing");

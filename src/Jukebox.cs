@@ -146,10 +146,10 @@ namespace CreativeMode
             string prefab = item.m_dropPrefab.name;
             // Only items whose drop prefab is named with the disc prefix are accepted; the rest of
             // the name is the track key.
-            if (!prefab.StartsWith("CM_Disc_")) return false;
+            if (!prefab.StartsWith(Registry.DiscPrefix)) return false;
 
-            SetTrack(prefab.Substring("CM_Disc_".Length));
-            user.Message(MessageHud.MessageType.Center, "Now playing: " + Registry.Pretty(prefab.Substring("CM_Disc_".Length)));
+            SetTrack(prefab.Substring(Registry.DiscPrefix.Length));
+            user.Message(MessageHud.MessageType.Center, "Now playing: " + Registry.Pretty(prefab.Substring(Registry.DiscPrefix.Length)));
             return true;
         }
     }
