@@ -197,9 +197,9 @@ namespace CreativeMode
         /// </summary>
         private static Color Plank(int x, int y)
         {
-            Color baseCrate = new Color(0.62f, 0.46f, 0.26f);
+            Color wood = new Color(0.62f, 0.46f, 0.26f);
             float grain = (Hash(x, y, 1) - 0.5f) * 0.14f + (Hash(x / 4, y, 2) - 0.5f) * 0.1f;
-            Color c = new Color(baseCrate.r + grain, baseCrate.g + grain, baseCrate.b + grain * 0.7f);
+            Color c = new Color(wood.r + grain, wood.g + grain, wood.b + grain * 0.7f);
             // Every fourth row is darkened into a seam, giving planks four pixels high.
             if ((y % 4) == 3) c = Color.Lerp(c, new Color(0.30f, 0.20f, 0.10f), 0.55f);
             // Vertical joints are shifted by 7 per plank row so they stagger like laid boards.

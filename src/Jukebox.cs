@@ -169,11 +169,11 @@ namespace CreativeMode
 
         public static void Tick()
         {
-            AudioSource muted = MusicMan.instance != null
+            AudioSource music = MusicMan.instance != null
                 ? VanillaSource?.GetValue(MusicMan.instance) as AudioSource
                 : null;
             // Nothing happens while the game's music source field is missing or not yet set.
-            if (muted == null) return;
+            if (music == null) return;
 
             Player player = Player.m_localPlayer;
             bool shouldMute = CreativeMusic.On
@@ -182,12 +182,12 @@ namespace CreativeMode
             // Muting is reapplied every tick in case the game clears it meanwhile.
             if (shouldMute)
             {
-                muted.mute = true;
+                music.mute = true;
                 wasMuted = true;
             }
             else if (wasMuted)
             {
-                muted.mute = false;
+                music.mute = false;
                 wasMuted = false;
             }
         }

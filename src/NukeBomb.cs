@@ -19,11 +19,11 @@ internal class NukeBomb : MonoBehaviour
 
         // Parts are children of this transform, so they fall and spin with it; colliders are
         // stripped so the bomb never hits anything on the way down.
-        Mat(GameObject.CreatePrimitive(PrimitiveType.Capsule), new Vector3(1.2f, 2.2f, 1.2f),
+        AddPart(GameObject.CreatePrimitive(PrimitiveType.Capsule), new Vector3(1.2f, 2.2f, 1.2f),
             new Color(0.2f, 0.22f, 0.2f), Vector3.zero);
-        Mat(GameObject.CreatePrimitive(PrimitiveType.Cube), new Vector3(0.1f, 1f, 2.4f), new Color(0.7f, 0.1f, 0.05f), new Vector3(0f, 1.7f, 0f));
-        Mat(GameObject.CreatePrimitive(PrimitiveType.Cube), new Vector3(2.4f, 1f, 0.1f), new Color(0.7f, 0.1f, 0.05f), new Vector3(0f, 1.7f, 0f));
-        Mat(GameObject.CreatePrimitive(PrimitiveType.Sphere), new Vector3(1.3f, 0.25f, 1.3f), new Color(1f, 0.85f, 0.1f), new Vector3(0f, 0.3f, 0f));
+        AddPart(GameObject.CreatePrimitive(PrimitiveType.Cube), new Vector3(0.1f, 1f, 2.4f), new Color(0.7f, 0.1f, 0.05f), new Vector3(0f, 1.7f, 0f));
+        AddPart(GameObject.CreatePrimitive(PrimitiveType.Cube), new Vector3(2.4f, 1f, 0.1f), new Color(0.7f, 0.1f, 0.05f), new Vector3(0f, 1.7f, 0f));
+        AddPart(GameObject.CreatePrimitive(PrimitiveType.Sphere), new Vector3(1.3f, 0.25f, 1.3f), new Color(1f, 0.85f, 0.1f), new Vector3(0f, 0.3f, 0f));
 
         Light light = new GameObject("Glow").AddComponent<Light>();
         light.transform.SetParent(transform, false);
@@ -44,7 +44,7 @@ internal class NukeBomb : MonoBehaviour
     /// Removes the collider, parents the part without keeping world pose, and gives it an unlit
     /// single-colour material.
     /// </summary>
-    private void Mat(GameObject part, Vector3 scale, Color color, Vector3 pos)
+    private void AddPart(GameObject part, Vector3 scale, Color color, Vector3 pos)
     {
         Destroy(part.GetComponent<Collider>());
         part.transform.SetParent(transform, false);

@@ -136,7 +136,7 @@ internal class NukeEffect : MonoBehaviour
     /// <summary>
     /// Puff kinds; each has its own motion and colour rules in UpdatePuff.
     /// </summary>
-    private enum K
+    private enum PuffKind
     {
         Fireball,
         StemFire,
@@ -151,8 +151,8 @@ internal class NukeEffect : MonoBehaviour
 
     private class Puff
     {
-        public K kind;
-        public Transform t;
+        public PuffKind kind;
+        public Transform transform;
         public Material mat;
         public bool additive; // additive puffs glow from a temperature; the rest are dark smoke
 
@@ -208,9 +208,9 @@ internal class NukeEffect : MonoBehaviour
 
         // The core is the one puff with a zero direction, so it stays on the axis; it is kept to
         // be told apart in UpdatePuff.
-        core = Add(K.Fireball, true, false, new Puff { size = 1f });
+        core = Add(PuffKind.Fireball, true, false, new Puff { size = 1f });
         for (int i = 0; i < 70; i++)
-            Add(K.Fireball, true, false,
+            Add(PuffKind.Fireball, true, false,
                 new Puff
                 {
                     dir = Random.onUnitSphere,
@@ -220,22 +220,22 @@ internal class NukeEffect : MonoBehaviour
                 });
 
         for (int i = 0; i < 110; i++)
-            Add(K.StemFire, true, false,
+            Add(PuffKind.StemFire, true, false,
                 new Puff { az = Random.value * 6.2832f, frac = Random.value, size = Random.Range(0.8f, 1.3f) });
         for (int i = 0; i < 90; i++)
-            Add(K.StemSmoke, false, true,
+            Add(PuffKind.StemSmoke, false, true,
                 new Puff { az = Random.value * 6.2832f, frac = Random.value, size = Random.Range(0.85f, 1.25f) });
 
         // the mushroom cap is a toroidal core of fire around a darker smoke hull.
         // Ring-doughnut geometry: major R, tube r, theta θ
         for (int i = 0; i < 130; i++)
-            Add(K.CapFire, true, false,
+            Add(PuffKind.CapFire, true, false,
                 new Puff { az = Random.value * 6.2832f, phi0 = Random.value * 6.2832f, rho = Random.Range(0.35f, 1f), size = Random.Range(0.8f, 1.3f) });
         for (int i = 0; i < 130; i++)
-            Add(K.CapSmoke, false, true,
+            Add(PuffKind.CapSmoke, false, true,
                 new Puff { az = Random.value * 6.2832f, phi0 = Random.value * 6.2832f, rho = Random.Range(0.5f, 1.15f), size = Random.Range(0.8f, 1.3f) });
         for (int i = 0; i < 110; i++)
-            Add(K.RingFire, true, false,
+            Add(PuffKind.RingFire, true, false,
                 new Puff
                 {
                     az = Random.value * 6.2832f,
@@ -244,7 +244,7 @@ internal class NukeEffect : MonoBehaviour
                     frac = Random.value
                 });
         for (int i = 0; i < 70; i++)
-            Add(K.RingDust, false, true,
+            Add(PuffKind.RingDust, false, true,
                 new Puff
                 {
                     az = Random.value * 6.2832f,
@@ -260,13 +260,13 @@ internal class NukeEffect : MonoBehaviour
             // Folds direction into the upper half and lifts it by at least 0.25 so no ember starts
             // going flat or down.
             d.y = Mathf.Abs(d.y) * 0.9f + 0.25f;
-            Add(K.Ember, true, false,
+            Add(PuffKind.Ember, true, false,
                 new Puff { vel = d.normalized * Random.Range(45f, 150f), size = Random.Range(1.5f, 3.5f), phase = Random.value });
         }
 
         // fire burning on the crater, not only in the air above it
         for (int i = 0; i < 70; i++)
-            Add(K.CraterFlame, true, false,
+            Add(PuffKind.CraterFlame, true, false,
                 new Puff
                 {
                     az = Random.value * 6.2832f,
@@ -288,11 +288,11 @@ internal class NukeEffect : MonoBehaviour
         // scale the flash and the shake by proximity, but never cut distant sound off
         Player pl = Player.m_localPlayer;
         // With no local player the distance is 9999, which clamps flash and shake to zero.
-        float d2 = pl != null ? Vector3.Distance(pl.transform.position, center) : 9999f;
+        float distance = pl != null ? Vector3.Distance(pl.transform.position, center) : 9999f;
         // Flash is full within 180 units and gone beyond 1080; shake is full within 70 and gone
         // beyond 770.
-        flashStrength = Mathf.Clamp01(1.2f - d2 / 900f);
-        shakeStrength = Mathf.Clamp01(1.1f - d2 / 700f);
+        flashStrength = Mathf.Clamp01(1.2f - distance / 900f);
+        shakeStrength = Mathf.Clamp01(1.1f - distance / 700f);
         if (flashStrength > 0.01f) BuildFlashOverlay();
 
         // 2D boom, delayed by the speed of sound
@@ -302,10 +302,10 @@ internal class NukeEffect : MonoBehaviour
         // Volume never drops below 0.35, so a distant blast is still heard.
         boomSrc.volume = Mathf.Lerp(0.35f, 1f, shakeStrength);
         // Delay is distance over 343 per second, capped at 3.5 s; at 686 units that is 2 s.
-        boomSrc.PlayDelayed(Mathf.Min(d2 / 343f, 3.5f));
+        boomSrc.PlayDelayed(Mathf.Min(distance / 343f, 3.5f));
     }
 
-    private Puff Add(K kind, bool additive, bool lumpy, Puff p)
+    private Puff Add(PuffKind kind, bool additive, bool lumpy, Puff p)
     {
         p.kind = kind;
         p.additive = additive;
@@ -324,7 +324,7 @@ internal class NukeEffect : MonoBehaviour
         r.shadowCastingMode = UnityEngine.Rendering.ShadowCastingMode.Off;
         r.receiveShadows = false;
 
-        p.t = go.transform;
+        p.transform = go.transform;
         go.SetActive(false);
         puffs.Add(p);
         return p;
@@ -444,7 +444,7 @@ internal class NukeEffect : MonoBehaviour
 
         switch (p.kind)
         {
-            case K.Fireball:
+            case PuffKind.Fireball:
             {
                 // the ball swells hugely, hangs, then churns/boils
                 float fr = 12f + 68f * Smooth(t / 3.6f);
@@ -468,7 +468,7 @@ internal class NukeEffect : MonoBehaviour
 
                 break;
             }
-            case K.StemFire:
+            case PuffKind.StemFire:
             {
                 // wider at the base, thinner above
                 float flareIn = Smooth((t - 0.2f) / 1f);
@@ -484,7 +484,7 @@ internal class NukeEffect : MonoBehaviour
                 alpha = flareIn * 0.4f * (1f - Smooth((t - 9f) / 11f));
                 break;
             }
-            case K.StemSmoke:
+            case PuffKind.StemSmoke:
             {
                 float flareIn = Smooth((t - 1.2f) / 2f);
                 float R = Mathf.Lerp(32f, 13f, p.frac) * (0.55f + 0.45f * Smooth(t / 5f));
@@ -497,7 +497,7 @@ internal class NukeEffect : MonoBehaviour
                 alpha = flareIn * 0.6f * (1f - Smooth((t - 36f) / 14f));
                 break;
             }
-            case K.CapFire:
+            case PuffKind.CapFire:
             {
                 // bright fire spinning round the torus, just inside the dark hull
                 float gather = Smooth((t - 1.8f) / 2f);
@@ -512,7 +512,7 @@ internal class NukeEffect : MonoBehaviour
                 alpha = gather * 0.38f * (1f - Smooth((t - 18f) / 14f));
                 break;
             }
-            case K.CapSmoke:
+            case PuffKind.CapSmoke:
             {
                 // the hull of the cap — large, dark smoke rolling round the torus
                 float gather = Smooth((t - 2.4f) / 2.4f);
@@ -527,7 +527,7 @@ internal class NukeEffect : MonoBehaviour
                 alpha = gather * 0.62f * (1f - Smooth((t - 36f) / 15f));
                 break;
             }
-            case K.RingFire:
+            case PuffKind.RingFire:
             {
                 // ground-level fire ring racing outward
                 float R = Mathf.Min(210f, 75f * Mathf.Pow(Mathf.Max(t, 0f), 0.85f)) * p.speed;
@@ -538,7 +538,7 @@ internal class NukeEffect : MonoBehaviour
                 alpha = Smooth(t / 0.4f) * 0.5f * (1f - Smooth((t - 1f) / 7f));
                 break;
             }
-            case K.RingDust:
+            case PuffKind.RingDust:
             {
                 float R = Mathf.Min(190f, Life * Mathf.Pow(Mathf.Max(t, 0f), 0.8f)) * p.speed;
                 Vector3 ring = new Vector3(Mathf.Cos(p.az), 0f, Mathf.Sin(p.az));
@@ -548,7 +548,7 @@ internal class NukeEffect : MonoBehaviour
                 alpha = Smooth(t / 0.8f) * 0.6f * (1f - Smooth((t - 6f) / 22f));
                 break;
             }
-            case K.Ember:
+            case PuffKind.Ember:
             {
                 // Each ember runs on its own slower clock, 0.6 to 1 times real time.
                 float tt = t * (0.6f + 0.4f * p.phase);
@@ -585,15 +585,15 @@ internal class NukeEffect : MonoBehaviour
         // hide fully transparent or zero-sized quads
         bool visible = alpha > 0.01f && size > 0.1f;
         // SetActive only on change, to avoid redundant calls each frame.
-        if (p.t.gameObject.activeSelf != visible)
-            p.t.gameObject.SetActive(visible);
+        if (p.transform.gameObject.activeSelf != visible)
+            p.transform.gameObject.SetActive(visible);
         if (!visible) return;
 
-        p.t.position = pos;
+        p.transform.position = pos;
         // Facing the camera's rotation plus a fixed random roll hides that every puff uses the
         // same texture.
-        p.t.rotation = camRot * Quaternion.Euler(0f, 0f, p.roll);
-        p.t.localScale = new Vector3(size, size, 1f);
+        p.transform.rotation = camRot * Quaternion.Euler(0f, 0f, p.roll);
+        p.transform.localScale = new Vector3(size, size, 1f);
 
         Color c;
         if (p.additive)

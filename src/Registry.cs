@@ -281,10 +281,10 @@ namespace CreativeMode
             // Layers are set after all children exist so every child gets the piece layer.
             foreach (var t in root.GetComponentsInChildren<Transform>(true)) t.gameObject.layer = pieceLayer;
 
-            var zdo = root.AddComponent<ZNetView>();
+            var nview = root.AddComponent<ZNetView>();
             // Persistent ZNetView so a placed jukebox is saved with the world.
-            zdo.m_persistent = true;
-            zdo.m_type = ZDO.ObjectType.Default;
+            nview.m_persistent = true;
+            nview.m_type = ZDO.ObjectType.Default;
 
             var piece = root.AddComponent<Piece>();
             piece.m_name = "Jukebox";
