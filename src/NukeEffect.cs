@@ -170,7 +170,7 @@ internal class NukeEffect : MonoBehaviour
     /// </summary>
     public static float Shake;
     /// <summary>
-    /// Seconds before the effect destroys itself; also reused as the dust ring growth rate.
+    /// Seconds before the effect destroys itself.
     /// </summary>
     private const float Life = 55f;
 
@@ -540,7 +540,7 @@ internal class NukeEffect : MonoBehaviour
             }
             case PuffKind.RingDust:
             {
-                float R = Mathf.Min(190f, Life * Mathf.Pow(Mathf.Max(t, 0f), 0.8f)) * p.speed;
+                float R = Mathf.Min(190f, 55f * Mathf.Pow(Mathf.Max(t, 0f), 0.8f)) * p.speed;
                 Vector3 ring = new Vector3(Mathf.Cos(p.az), 0f, Mathf.Sin(p.az));
                 pos = basePos + ring * R + Vector3.up * (8f + 18f * p.frac);
                 size = (34f + 26f * Smooth(t / 8f)) * p.size;
