@@ -1,6 +1,7 @@
 using System.Collections.Generic;
 using System.Linq;
 using System.Reflection;
+using System.Reflection.Emit;
 using HarmonyLib;
 using UnityEngine;
 
@@ -378,7 +379,7 @@ namespace CreativeMode
 
         public static float NegLimit() { return -Limit(); }
 
-        static System.Collections.Generic.IEnumerable<System.Reflection.MethodBase> TargetMethods()
+        static IEnumerable<MethodBase> TargetMethods()
         {
             yield return AccessTools.Method(typeof(TerrainComp), "LevelTerrain");
             yield return AccessTools.Method(typeof(TerrainComp), "RaiseTerrain");
@@ -386,7 +387,7 @@ namespace CreativeMode
         }
 
         // 8f -> Limit(), -8f -> -Limit().
-        static System.Collections.Generic.IEnumerable<HarmonyLib.CodeInstruction> Transpiler(System.Collections.Generic.IEnumerable<HarmonyLib.CodeInstruction> instructions)
+        static IEnumerable<CodeInstruction> Transpiler(IEnumerable<CodeInstruction> instructions)
         {
             var limit = AccessTools.Method(typeof(TerrainLimits), "Limit");
             var neg = AccessTools.Method(typeof(TerrainLimits), "NegLimit");
@@ -394,15 +395,14 @@ namespace CreativeMode
             {
                 // Every float literal of exactly 8 or -8 in the target methods is swapped,
                 // whatever it is used for there.
-                if (ins.opcode == System.Reflection.Emit.OpCodes.Ldc_R4)
+                if (ins.opcode == OpCodes.Ldc_R4)
                 {
-                    var v = ins.operand;
-                    if (v is float f)
+                    if (ins.operand is float f)
                     {
                         // Calls with no arguments push a float just as Ldc_R4 did, so the stack
                         // stays balanced.
-                        if (f == Vanilla) { ins.opcode = System.Reflection.Emit.OpCodes.Call; ins.operand = limit; }
-                        else if (f == -Vanilla) { ins.opcode = System.Reflection.Emit.OpCodes.Call; ins.operand = neg; }
+                        if (f == Vanilla) { ins.opcode = OpCodes.Call; ins.operand = limit; }
+                        else if (f == -Vanilla) { ins.opcode = OpCodes.Call; ins.operand = neg; }
                     }
                 }
                 yield return ins;

@@ -26,7 +26,7 @@ namespace CreativeMode
         private static HashSet<string> Load(string file)
         {
             var set = new HashSet<string>();
-            string path = Path.Combine(Paths.ConfigPath, file);
+            string path = PathOf(file);
             if (File.Exists(path))
             {
                 // Lines are trimmed and blank lines skipped, so hand-edited files with stray
