@@ -7,8 +7,6 @@ namespace CreativeMode;
 internal static class Visuals
 {
     private static Shader unlit;
-    private static Shader additive;
-    private static Shader alpha;
     private static Texture2D softTex;
     private static Texture2D lumpyTex;
 
